@@ -27,7 +27,7 @@ namespace IPConsole
             IsLoopback = false;
             SerialPort1 = new SerialPort();
             SerialPort1.DataBits = 8;
-            SerialPort1.Handshake = System.IO.Ports.Handshake.None;
+            SerialPort1.Handshake = Handshake.None;
             SerialPort1.Parity = Parity.None;
             SerialPort1.StopBits = StopBits.One;
             SerialPort1.BaudRate = BAUD;
@@ -47,8 +47,8 @@ namespace IPConsole
 
         private static void DoIP()
         {
-            string hostname = System.Net.Dns.GetHostName();
-            IPHostEntry myIPs = System.Net.Dns.GetHostEntry(hostname);
+            string hostname = Dns.GetHostName();
+            IPHostEntry myIPs = Dns.GetHostEntry(hostname);
             // Pulls count back into range if the address list got shorter between calls.
             if (count > myIPs.AddressList.Count() - 1)
             {
