@@ -47,8 +47,7 @@ namespace IPConsole
 
         private static void DoIP()
         {
-            string hostname = Dns.GetHostName();
-            IPHostEntry myIPs = Dns.GetHostEntry(hostname);
+            IPHostEntry myIPs = Dns.GetHostEntry(Dns.GetHostName());
             // Pulls count back into range if the address list got shorter between calls.
             if (count > myIPs.AddressList.Count() - 1)
             {
@@ -100,8 +99,7 @@ namespace IPConsole
             // call returns.
             if (SerialPort1.IsOpen)
             {
-                String str = "\r\n IPAddress = " + addr.ToString() + "\r\n";
-                SerialPort1.WriteLine(str);
+                SerialPort1.WriteLine("\r\n IPAddress = " + addr.ToString() + "\r\n");
             }
         }
     }
